@@ -11,7 +11,6 @@ using MathNet.Numerics.LinearAlgebra;
 using ESRI.ArcGIS.ArcMapUI;
 using System.Windows.Forms;
 using ESRI.ArcGIS.Framework;
-using ESRI.ArcGIS.ADF.Connection.Local;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.DataSourcesOleDB;
@@ -152,6 +151,10 @@ namespace GTWR
             {
                 return timedis;
             }
+            if(GuideParameters.DontConsT == 0)
+            {
+                return 0;
+            }
             return ((timedis - TimeAverge) / Timev + 0.001) * Disv+ DisAverage;
         }
       
@@ -184,7 +187,7 @@ namespace GTWR
         }
         public void GTWR_main(List<int> _idp, List<int> xyzt, int _dp,string path, bool firstlinedata,string output)
         {
-            output = Path.GetDirectoryName( output)+ "\\"  + Path.GetFileNameWithoutExtension(output) + ".csv";
+            output = Path.GetDirectoryName( output)+ Path.DirectorySeparatorChar  + Path.GetFileNameWithoutExtension(output) + ".csv";
             List<string> mtimer = new List<string>();
             Stopwatch sw = new Stopwatch();
             sw.Start();
@@ -694,23 +697,23 @@ namespace GTWR
                 File.Delete(outputpath);
             }
             //保存种类属性
-            if (File.Exists(dirname + "\\" + filename + "_supplement.csv"))
+            if (File.Exists(dirname + Path.DirectorySeparatorChar + filename + "_supplement.csv"))
             {
-                File.Delete(dirname + "\\" + filename + "_supplement.csv");
+                File.Delete(dirname + Path.DirectorySeparatorChar + filename + "_supplement.csv");
             }
             if (shp)
             {
-                if (File.Exists(dirname + "\\" + filename + ".shp"))
+                if (File.Exists(dirname + Path.DirectorySeparatorChar + filename + ".shp"))
                 {
-                    File.Delete(dirname + "\\" + filename + ".shp");
+                    File.Delete(dirname + Path.DirectorySeparatorChar + filename + ".shp");
                 }
-                if (File.Exists(dirname + "\\" + filename + ".shx"))
+                if (File.Exists(dirname + Path.DirectorySeparatorChar + filename + ".shx"))
                 {
-                    File.Delete(dirname + "\\" + filename + ".shx");
+                    File.Delete(dirname + Path.DirectorySeparatorChar + filename + ".shx");
                 }
-                if (File.Exists(dirname + "\\" + filename + ".dbf"))
+                if (File.Exists(dirname + Path.DirectorySeparatorChar + filename + ".dbf"))
                 {
-                    File.Delete(dirname + "\\" + filename + ".dbf");
+                    File.Delete(dirname + Path.DirectorySeparatorChar + filename + ".dbf");
                 }
             }
 
@@ -765,7 +768,7 @@ namespace GTWR
             {
                 MessageBox.Show(exx.ToString(), "Geographically and Temporally Weighted Regression", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
-            string secondarypath = Path.GetDirectoryName(outputpath) + "\\" + Path.GetFileNameWithoutExtension(outputpath) + "_supplement" + Path.GetExtension(outputpath);
+            string secondarypath = Path.GetDirectoryName(outputpath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(outputpath) + "_supplement" + Path.GetExtension(outputpath);
             FileStream fs2 = new FileStream(secondarypath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
             StreamWriter outputsecondary = new StreamWriter(fs2, Encoding.UTF8);
 
@@ -846,7 +849,7 @@ namespace GTWR
 
 
 
-                string secondarypath = Path.GetDirectoryName(outputpath) + "\\" + Path.GetFileNameWithoutExtension(outputpath) + "_supplement" + Path.GetExtension(outputpath);
+                string secondarypath = Path.GetDirectoryName(outputpath) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(outputpath) + "_supplement" + Path.GetExtension(outputpath);
                 FileStream fs2 = new FileStream(secondarypath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 StreamWriter outputsecondary = new StreamWriter(fs2, Encoding.UTF8);
 

@@ -6,8 +6,6 @@ using ESRI.ArcGIS;
 using ESRI.ArcGIS.Desktop.AddIns;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.DataSourcesOleDB;
-using ESRI.ArcGIS.ADF.Connection;
-using ESRI.ArcGIS.ADF.Connection.Local;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.ArcMapUI;
@@ -236,7 +234,7 @@ namespace GTWR
             {
                 string extension_save;
                 extension_save = regressiontype == "Globe-OLS" ? ".csv" : ".shp";
-                 result = directoryname + "\\" + Filename + "_" +regressiontype+"_"+ i + extension_save;
+                 result = directoryname + Path.DirectorySeparatorChar + Filename + "_" +regressiontype+"_"+ i + extension_save;
                 i++;
             }
             while (File.Exists(result));

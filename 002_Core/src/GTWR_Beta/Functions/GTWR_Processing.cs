@@ -5,8 +5,6 @@ using ESRI.ArcGIS;
 using ESRI.ArcGIS.Desktop.AddIns;
 using ESRI.ArcGIS.DataSourcesFile;
 using ESRI.ArcGIS.DataSourcesOleDB;
-using ESRI.ArcGIS.ADF.Connection;
-using ESRI.ArcGIS.ADF.Connection.Local;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Geometry;
 using ESRI.ArcGIS.Geodatabase;
@@ -87,7 +85,7 @@ namespace GTWR
             string extension;
             pustfile = Path.GetDirectoryName(outputpath);
             extension = Path.GetFileNameWithoutExtension(outputpath);
-            if ((File.Exists(pustfile + "\\" + extension + ".csv")|File.Exists(pustfile+"\\"+extension+".shp")) & !COMMONMETHOD.coveroutputfile)
+            if ((File.Exists(pustfile + Path.DirectorySeparatorChar + extension + ".csv")|File.Exists(pustfile+Path.DirectorySeparatorChar+extension+".shp")) & !COMMONMETHOD.coveroutputfile)
             {
                 if(MessageBox.Show("Output class already exists! Do you want to replace it?", "Geographically and temporally weighted regression", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
                 {

@@ -223,7 +223,7 @@ namespace GTWR_a
 
                     try
                     {
-                        global::GTWR.COMMONMETHOD.shpfilename = folder + "\\" + outputnamewithoutex + ".shp";
+                        global::GTWR.COMMONMETHOD.shpfilename = folder + Path.DirectorySeparatorChar + outputnamewithoutex + ".shp";
                     }
                     catch (Exception ex)
                     {
