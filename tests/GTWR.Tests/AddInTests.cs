@@ -6,8 +6,6 @@ using System.Windows.Forms;
 using ArcMap;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
-using NetTopologySuite.Features;
-using NetTopologySuite.IO.Esri;
 using Xunit;
 
 namespace GTWR.Tests
@@ -71,10 +69,7 @@ namespace GTWR.Tests
         [Fact]
         public void DialogListsTheFieldsOfACsvFileAndOfAShapefileThatItAddsToTheMap()
         {
-            string csv = Observations.Write(folder), shp = Path.Combine(folder, "pts.shp");
-            double[] x = Observations.Column(csv, "x"), y = Observations.Column(csv, "y");
-            Shapefile.WriteAllFeatures(x.Select((_, i) => new Feature(new NetTopologySuite.Geometries.Point(x[i], y[i]),
-                new AttributesTable { { "x", x[i] }, { "v", 1.0 } })), shp);
+            string shp = Observations.WriteShapefile(folder), csv = Path.Combine(folder, "obs.csv");
             GTWR_Dialog dialog = OpenDialog();
 
             dialog.input.Text = csv;
@@ -86,7 +81,7 @@ namespace GTWR.Tests
 
             int layers = Map.LayerCount;
             dialog.input.Text = shp;
-            Assert.Equal(new[] { "FID", "Shape", "x", "v" }, dialog.idp.Items.Cast<string>());
+            Assert.Equal(new[] { "FID", "Shape", "x", "y", "t", "a", "b", "v" }, dialog.idp.Items.Cast<string>());
             Assert.Equal(layers + 1, Map.LayerCount);
             Assert.Equal("pts", Map.get_Layer(layers).Name);
             dialog.Close();

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using NetTopologySuite.Features;
+using NetTopologySuite.IO.Esri;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,6 +37,17 @@ namespace GTWR.Tests
                 let v = constant ? 3 + 2 * a - 1.5 * b : 3 + (1 + 0.2 * x) * a + (2 + 0.3 * t) * b
                 select string.Join(",", x, y, t, a, b, v));
             File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        /// <summary>The same observations as a point shapefile pts.shp, at x, y, with the CSV's columns as fields.</summary>
+        public static string WriteShapefile(string folder)
+        {
+            string csv = Write(folder), path = Path.Combine(folder, "pts.shp");
+            string[] names = File.ReadAllLines(csv)[0].Split(',');
+            double[][] columns = names.Select(n => Column(csv, n)).ToArray();
+            Shapefile.WriteAllFeatures(columns[0].Select((x, i) => new Feature(new NetTopologySuite.Geometries.Point(x, columns[1][i]),
+                new AttributesTable(names.Select((n, k) => new KeyValuePair<string, object>(n, columns[k][i]))))), path);
             return path;
         }
 

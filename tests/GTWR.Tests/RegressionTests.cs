@@ -13,6 +13,11 @@ namespace GTWR.Tests
     {
         private readonly string folder = Observations.Folder();
 
+        public RegressionTests()
+        {
+            COMMONMETHOD.IMP = new MapClass();
+        }
+
         public void Dispose()
         {
             Directory.Delete(folder, true);
@@ -24,7 +29,6 @@ namespace GTWR.Tests
             Assert.Equal("", input.Validate(csv, output));
             GTWR_Processing guide = input.Form.gpro;
             Assert.Equal("", guide.Format_ValidateMySelf());
-            COMMONMETHOD.IMP = new MapClass();
             GTWR_P p = new GTWR_P { GuideParameters = guide };
             p.GTWR_main(guide.idp, guide.xyt, guide.dp, guide.openpath, false, guide.outputpath);
             return p;
@@ -88,6 +92,16 @@ namespace GTWR.Tests
             float[][] coefficients = CheckWeighted(csv, output, true);
             Assert.StartsWith("1,Bandwidth,", Supplement(output)[0]);
             Assert.True(Rise(csv, coefficients, "x", 0) > 0.5);
+        }
+
+        [Fact]
+        public void GwrReadsAShapefileLayerAsItReadsTheSameCsvFile()
+        {
+            string shp = Observations.WriteShapefile(folder), csv = Path.Combine(folder, "obs.csv");
+            Run(new FormInput(csv, "GWR"), csv, Path.Combine(folder, "csv.shp"));
+            Run(new FormInput(shp, "GWR"), shp, Path.Combine(folder, "shp.shp"));
+
+            Assert.Equal(File.ReadAllLines(Path.Combine(folder, "csv.csv")), File.ReadAllLines(Path.Combine(folder, "shp.csv")));
         }
 
         [Fact]
