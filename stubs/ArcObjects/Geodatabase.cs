@@ -120,16 +120,15 @@ namespace ESRI.ArcGIS.Geodatabase
         void set_GridSize(int Index, double size);
     }
 
+    /// <summary>Shapefiles keep no spatial index grid: its count and sizes are not kept.</summary>
     public class GeometryDefClass : IGeometryDefEdit
     {
-        private readonly List<double> gridSizes = new List<double>();
-
         public esriGeometryType GeometryType { get; private set; }
         public ISpatialReference SpatialReference { get; private set; }
         public esriGeometryType GeometryType_2 { set { GeometryType = value; } }
         public ISpatialReference SpatialReference_2 { set { SpatialReference = value; } }
-        public int GridCount_2 { set { gridSizes.Clear(); gridSizes.AddRange(new double[value]); } }
-        public void set_GridSize(int Index, double size) { gridSizes[Index] = size; }
+        public int GridCount_2 { set { } }
+        public void set_GridSize(int Index, double size) { }
     }
 
     public interface IClass
@@ -245,7 +244,7 @@ namespace ESRI.ArcGIS.Geodatabase
         public void Validate(IFields Fields, out IEnumFieldError Error, out IFields FixedFields)
         {
             IFieldsEdit fixedFields = new FieldsClass();
-            List<string> fixedNames = new List<string>();
+            bool renamed = false;
             for (int i = 0; i < Fields.FieldCount; i++)
             {
                 IField field = Fields.get_Field(i);
@@ -253,16 +252,15 @@ namespace ESRI.ArcGIS.Geodatabase
                 if (workspace is DataSourcesFile.ShapefileWorkspace && name.Length > 10)
                     name = name.Substring(0, 10);
                 if (name != field.Name)
-                    fixedNames.Add(field.Name);
+                    renamed = true;
                 fixedFields.AddField(new FieldClass { Name_2 = name, Type_2 = field.Type, GeometryDef_2 = field.GeometryDef });
             }
-            Error = fixedNames.Count == 0 ? null : new FieldErrors { Names = fixedNames };
+            Error = renamed ? new FieldErrors() : null;
             FixedFields = fixedFields;
         }
 
         private class FieldErrors : IEnumFieldError
         {
-            public List<string> Names;
         }
     }
 }

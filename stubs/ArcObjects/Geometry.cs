@@ -50,11 +50,10 @@ namespace ESRI.ArcGIS.Geometry
 
     public class SpatialReferenceEnvironmentClass : ISpatialReferenceFactory
     {
-        public IProjectedCoordinateSystem CreateProjectedCoordinateSystem(int projType) { return new ProjectedCoordinateSystem { FactoryCode = projType }; }
+        public IProjectedCoordinateSystem CreateProjectedCoordinateSystem(int projType) { return new ProjectedCoordinateSystem(); }
 
         private class ProjectedCoordinateSystem : IProjectedCoordinateSystem
         {
-            public int FactoryCode;
         }
     }
 }
