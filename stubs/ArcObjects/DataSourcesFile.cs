@@ -39,7 +39,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
             {
                 IField field = Fields.get_Field(i);
                 if (field.Type != esriFieldType.esriFieldTypeGeometry && field.Type != esriFieldType.esriFieldTypeOID)
-                    ((IFieldsEdit)featureClass.Fields).AddField(field);
+                    featureClass.fields.AddField(field);
             }
             featureClass.Write();
             return featureClass;
@@ -60,7 +60,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
         private const int FirstAttribute = 2;
         private readonly string path;
         private readonly ShapeType shapeType;
-        private readonly FieldsClass fields = new FieldsClass();
+        internal readonly FieldsClass fields = new FieldsClass();
         internal readonly List<ShapefileFeature> Features = new List<ShapefileFeature>();
 
         internal ShapefileFeatureClass(string path, ShapeType shapeType)
@@ -71,7 +71,24 @@ namespace ESRI.ArcGIS.DataSourcesFile
             fields.AddField(new FieldClass { Name_2 = "Shape", Type_2 = esriFieldType.esriFieldTypeGeometry });
         }
 
-        public IFields Fields { get { return fields; } }
+        /// <summary>A copy of the schema: a field added to it is not in the class; AddField adds one to the class and its file.</summary>
+        public IFields Fields
+        {
+            get
+            {
+                FieldsClass copy = new FieldsClass();
+                for (int i = 0; i < fields.FieldCount; i++)
+                    copy.AddField(fields.get_Field(i));
+                return copy;
+            }
+        }
+
+        public void AddField(IField Field)
+        {
+            fields.AddField(Field);
+            Write();
+        }
+
         public int FindField(string Name) { return fields.FindField(Name); }
         public string Name { get { return Path.GetFileNameWithoutExtension(path); } }
         public string AliasName { get { return Name; } }
@@ -165,7 +182,7 @@ namespace ESRI.ArcGIS.DataSourcesFile
         internal ShapefileFeature(ShapefileFeatureClass owner)
         {
             this.owner = owner;
-            values = new object[owner.Fields.FieldCount];
+            values = new object[owner.fields.FieldCount];
         }
 
         public IFields Fields { get { return owner.Fields; } }
@@ -174,8 +191,8 @@ namespace ESRI.ArcGIS.DataSourcesFile
         {
             get
             {
-                if (values.Length < owner.Fields.FieldCount)
-                    Array.Resize(ref values, owner.Fields.FieldCount);
+                if (values.Length < owner.fields.FieldCount)
+                    Array.Resize(ref values, owner.fields.FieldCount);
                 return values;
             }
         }

@@ -135,6 +135,7 @@ namespace ESRI.ArcGIS.Geodatabase
     {
         IFields Fields { get; }
         int FindField(string Name);
+        void AddField(IField Field);
     }
 
     public interface IFeatureClass : IClass

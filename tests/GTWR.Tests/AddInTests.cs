@@ -125,11 +125,15 @@ namespace GTWR.Tests
             int layers = Map.LayerCount, tableCount = ((IStandaloneTableCollection)Map).StandaloneTableCount;
 
             dialog.run.PerformClick();
+            GTWR_Thread first = dialog.thread;
+            dialog.run.PerformClick();
+            Assert.Same(first, dialog.thread);
             Stopwatch wait = Stopwatch.StartNew();
             while (dialog.timer.Enabled && wait.Elapsed.TotalSeconds < 60)
                 Application.DoEvents();
 
             Assert.False(dialog.timer.Enabled);
+            Assert.True(dialog.run.Enabled);
             Assert.False(COMMONMETHOD.addlayer);
             Assert.Equal(100, dialog.progress.Value);
             Assert.Equal(layer == null ? new string[0] : new[] { layer }, Enumerable.Range(layers, Map.LayerCount - layers).Select(i => Map.get_Layer(i).Name));

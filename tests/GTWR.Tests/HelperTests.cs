@@ -35,6 +35,7 @@ namespace GTWR.Tests
                 ArcengineRelated.AddFeatureToFeatureClass(point, points);
             }
             ArcengineRelated.AddField(points, "extra", "extra", esriFieldType.esriFieldTypeDouble);
+            Assert.Contains("extra", Shapefile.ReadAllFeatures(Path.Combine(folder, "pts.shp"))[0].Attributes.GetNames());
             ArcengineRelated.SetFieldValue(new List<string> { "#a", "extra" }, Matrix<float>.Build.DenseOfArray(new float[,] { { 1, 2 }, { 3, 4 } }), points);
 
             var features = Shapefile.ReadAllFeatures(Path.Combine(folder, "pts.shp"));

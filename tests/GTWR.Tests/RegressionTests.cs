@@ -171,10 +171,12 @@ namespace GTWR.Tests
             string csv = Observations.Write(folder), output = Path.Combine(folder, "obs_GWR_0.shp");
             FormInput input = new FormInput(csv, "GWR");
             input.Bandwidth.SelectedItem = "Cross Vailidation(CV)";
-            Run(input, csv, output);
+            GTWR_P p = Run(input, csv, output);
 
             CheckWeighted(csv, output, true);
             Assert.True(Statistic(output, "Cross Vailidation(CV)") > Statistic(output, "ResidualSquares"));
+            // the matrices of one bandwidth's fit are not kept for the next
+            Assert.Empty((System.Collections.IList)typeof(GTWR_P).GetField("xtwix_inv_xtwi", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(p));
         }
 
         [Fact]
@@ -195,6 +197,8 @@ namespace GTWR.Tests
         [InlineData("TWR", 0, 0, -1, "Fixed", 0, " Error - Timestamp is missing")]
         [InlineData("GTWR", 0, 1, 2, "Adaptive", 3, " Error - The number of neighbours should be more than the number of explanatory variable(s).")]
         [InlineData("GTWR", 0, 1, 3, "Fixed", 0, " Error - Variables have been selected repeatedly!")]
+        [InlineData("GWR", 0, 0, -1, "Fixed", 0, " Error - Variables have been selected repeatedly!")]
+        [InlineData("TWR", -1, -1, 2, "Fixed", 0, "")]
         public void FormatValidateMySelfNamesWhatIsWrong(string type, int x, int y, int t, string kernel, int neighbours, string error)
         {
             GTWR_Processing guide = new GTWR_Processing
@@ -203,6 +207,18 @@ namespace GTWR.Tests
                 idp = new List<int> { 3, 4 }, dp = 5, outputpath = Path.Combine(folder, "out.shp")
             };
             Assert.Equal(error, guide.Format_ValidateMySelf());
+        }
+
+        /// <summary>Two observations 5 apart in space and 10 in time: their weight at the bandwidth of the farthest pair.</summary>
+        [Theory]
+        [InlineData("exp", 0.60653)]
+        [InlineData("IDW", 0.5)]
+        public void FixedGtwrKernelWeighsTheFarthestPairByItsDecline(string decline, double weight)
+        {
+            GTWR_P p = new GTWR_P { GuideParameters = new GTWR_Processing { regressiontype = "GTWR", kerneltype = "Fixed", distancedecline = decline } };
+            p.CreateDistanceMatrix(MathNet.Numerics.LinearAlgebra.Matrix<float>.Build.DenseOfArray(new float[,] { { 0, 0, 0 }, { 3, 4, 10 } }));
+
+            Assert.Equal(weight, p.GetDecay(5, p.Spatial_Tempro_union(10), 0), 3);
         }
 
         [Fact]

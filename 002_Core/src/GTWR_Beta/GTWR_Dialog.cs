@@ -131,6 +131,7 @@ namespace GTWR
             }
             thread = new GTWR_Thread(gform.gpro);
             thread.start();
+            run.Enabled = false;
             timer.Start();
         }
 
@@ -141,6 +142,7 @@ namespace GTWR
             if (thread._thread.IsAlive)
                 return;
             timer.Stop();
+            run.Enabled = true;
             if (!COMMONMETHOD.addlayer)
                 return;
             IActiveView activeView = ArcMap.Document.ActiveView;

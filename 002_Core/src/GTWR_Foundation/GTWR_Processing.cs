@@ -1025,6 +1025,7 @@ namespace GTWR
                 }
             }
 
+            xtwix_inv_xtwi.Clear();
             aicc = GetRSSValue(idp, dp, CV_Resi, out ssr);
             double rssret = GetRSSValue(idp, dp, Reg,out ssr);
             rss = rssret;
@@ -1246,7 +1247,7 @@ namespace GTWR
                     {
                         s_d_l = DistanceMatrix[0][i, j];
                         t_d_l =Spatial_Tempro_union( DistanceMatrix[1][i, j]);
-                        te.Add(Math.Sqrt(s_d_l * s_d_l + t_d_l * timect * t_d_l * timect + 2 * Math.Sqrt(s_d_l * t_d_l*timect)));
+                        te.Add(Math.Sqrt(s_d_l * s_d_l + t_d_l * timect * t_d_l * timect + 2 * s_d_l * t_d_l * timect));
                         framematrix[i, j] = 1;
                     }
                     double[] tempp = te.ToArray();
@@ -1323,20 +1324,20 @@ namespace GTWR
                         a = Math.Exp(-0.5 * (Tdis / (MaxTime * DisDecline)) * (Tdis / (MaxTime * DisDecline)));
                     if (GuideParameters.DontConsG != 0 & GuideParameters.DontConsT != 0)
                     {
-                        s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Math.Sqrt(Sdis * Tdis * timect));
+                        s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Sdis * Tdis * timect);
                         a = Convert.ToSingle(Math.Exp(-0.5 * (s_t / (Maxstdis * DisDecline)) * (s_t / (Maxstdis * DisDecline))));
                     }
                 }
                 if (GuideParameters.distancedecline == "IDW")
                 {
                     if (GuideParameters.DontConsG != 0 & GuideParameters.DontConsT == 0)
-                        a = Math.Exp(-0.5 * (Sdis / (MaxSdis * DisDecline)) * (Sdis / (MaxSdis * DisDecline)));
+                        a = 1 / (1 + (Sdis / (MaxSdis * DisDecline)) * (Sdis / (MaxSdis * DisDecline)));
                     if (GuideParameters.DontConsT != 0 & GuideParameters.DontConsG == 0)
-                        a = Math.Exp(-0.5 * (Tdis / (MaxTime * DisDecline)) * (Tdis / (MaxTime * DisDecline)));
+                        a = 1 / (1 + (Tdis / (MaxTime * DisDecline)) * (Tdis / (MaxTime * DisDecline)));
                     if (GuideParameters.DontConsG != 0 & GuideParameters.DontConsT != 0)
                     {
-                        s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Math.Sqrt(Sdis * Tdis * timect));
-                        a = Convert.ToSingle(Math.Exp(-0.5 * (s_t / (Maxstdis * DisDecline)) * (s_t / (Maxstdis * DisDecline))));
+                        s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Sdis * Tdis * timect);
+                        a = Convert.ToSingle(1 / (1 + (s_t / (Maxstdis * DisDecline)) * (s_t / (Maxstdis * DisDecline))));
                     }
                 }
             }
@@ -1352,7 +1353,7 @@ namespace GTWR
                 if (GuideParameters.DontConsG != 0 & GuideParameters.DontConsT != 0)
                 {
                     //adaptive的计算
-                    s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Math.Sqrt(Sdis * Tdis * timect));
+                    s_t = Math.Sqrt(Sdis * Sdis + Tdis * timect * Tdis * timect + 2 * Sdis * Tdis * timect);
                     a = Convert.ToSingle(Math.Exp(-0.5 * (s_t / maxdistance) * (s_t / maxdistance)));
                 }
             }

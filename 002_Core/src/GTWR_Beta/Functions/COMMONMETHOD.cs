@@ -212,7 +212,7 @@ namespace GTWR
         public static string OutputResultFileNameWithInputFileName(string inputFilename,string regressiontype)
         {
             DirectoryInfo directory = new DirectoryInfo(@"D:\GTWR_ADDin\");
-            if(!directory.Exists)
+            if(!directory.Exists && !File.Exists(inputFilename))
             {
                 directory.Create();
             }

@@ -226,6 +226,11 @@ namespace GTWR
                     gpro.xcoordinate = Namelist.IndexOf(xc.SelectedItem.ToString());
                     gpro.ycoordinate = Namelist.IndexOf(yc.SelectedItem.ToString());
                 }
+                else
+                {
+                    gpro.xcoordinate = -1;
+                    gpro.ycoordinate = -1;
+                }
                 if (gpro.regressiontype == "GTWR" | gpro.regressiontype == "TWR")
                 {
                     gpro.timestamp = Namelist.IndexOf(timestamp.SelectedItem.ToString());

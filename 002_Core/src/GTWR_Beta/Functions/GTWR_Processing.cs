@@ -79,7 +79,7 @@ namespace GTWR
             pos.AddRange(xyt);
             pos.AddRange(idp);
             pos.Add(dp);
-            pos.RemoveAll(x => x == 0);
+            pos.RemoveAll(x => x == -1);
             List<int> postinct = pos.Distinct().ToList<int>();
             string pustfile;
             string extension;

@@ -142,7 +142,7 @@ namespace GTWR_a
             pFieldEdit.Name_2 = name;
             pFieldEdit.Type_2 = FieldType;
 
-            pFieldsEdit.AddField(pField);
+            pFClass.AddField(pField);
         }
 
         #endregion
@@ -198,6 +198,7 @@ namespace GTWR_a
                     pComReleaser.ManageLifetime(pCursor);
                     int T;
                     T = pFeatureClass.FindField("TYPE");
+                    List<int> curror = new List<int>();
                     // 添加点要素
                     for (int r = 0; r < count; r++)
                     {
@@ -215,11 +216,16 @@ namespace GTWR_a
                         catch (Exception ex)
                         {
                             string ii = ex.ToString();
+                            curror.Add(r);
                         }
 
 
                     }
                     pCursor.Flush();
+                    if (curror.Count != 0)
+                    {
+                        MessageBox.Show("Find error in observation:" + string.Join(", ", curror) + " line.", "Geographically and Temporally Weighted Regression", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    }
 
                     try
                     {
