@@ -95,13 +95,16 @@ namespace GTWR.Tests
         }
 
         [Fact]
-        public void GwrReadsAShapefileLayerAsItReadsTheSameCsvFile()
+        public void GwrReadsAShapefileLayerAndATxtFileAsItReadsTheSameCsvFile()
         {
-            string shp = Observations.WriteShapefile(folder), csv = Path.Combine(folder, "obs.csv");
+            string shp = Observations.WriteShapefile(folder), csv = Path.Combine(folder, "obs.csv"), txt = Path.Combine(folder, "obs.txt");
+            File.Copy(csv, txt);
             Run(new FormInput(csv, "GWR"), csv, Path.Combine(folder, "csv.shp"));
             Run(new FormInput(shp, "GWR"), shp, Path.Combine(folder, "shp.shp"));
+            Run(new FormInput(txt, "GWR"), txt, Path.Combine(folder, "txt.shp"));
 
             Assert.Equal(File.ReadAllLines(Path.Combine(folder, "csv.csv")), File.ReadAllLines(Path.Combine(folder, "shp.csv")));
+            Assert.Equal(File.ReadAllLines(Path.Combine(folder, "csv.csv")), File.ReadAllLines(Path.Combine(folder, "txt.csv")));
         }
 
         [Fact]

@@ -879,7 +879,7 @@ namespace GTWR
             List<Matrix<float>> backmatrlist = new List<Matrix<float>>();
             //idp
             List<List<double>> perrow = new List<List<double>>();
-            if (Path.GetExtension(path) == ".csv" | Path.GetExtension(path) == ".CSV")
+            if (Path.GetExtension(path) == ".csv" | Path.GetExtension(path) == ".CSV" | Path.GetExtension(path) == ".txt" | Path.GetExtension(path) == ".TXT")
             {
                 Encoding code = COMMONMETHOD.GetFileEncodeType(path);
                 FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
