@@ -90,15 +90,15 @@ namespace GTWR
             {
                 ss.Add(aicc[i]);
             }
-            int maxindex = aicc.IndexOf(ss.Min());
-            if (maxindex == aicc.Count - 1)
+            int minindex = aicc.IndexOf(ss.Min());
+            if (minindex == aicc.Count - 1)
             {
-                return decline[maxindex] * 2;
+                return decline[minindex] * 2;
             }
             double[] msr = aicc.ToArray();
             ss.Remove(ss.Min());
-            int thirdindex = aicc.IndexOf(ss.Min());
-            return (decline[thirdindex] + decline[maxindex]) / 2;
+            int secondindex = aicc.IndexOf(ss.Min());
+            return (decline[secondindex] + decline[minindex]) / 2;
 
 
         }
@@ -118,8 +118,8 @@ namespace GTWR
                     aicc[i] = double.MaxValue;
                 }
             }
-            int maxindex = aicc.IndexOf(aicc.Min());
-            if (maxindex == aicc.Count - 1)
+            int minindex = aicc.IndexOf(aicc.Min());
+            if (minindex == aicc.Count - 1)
             {
                 startdouble *= 1.2;
                 return startdouble;
@@ -127,9 +127,9 @@ namespace GTWR
             else
             {
                 double[] msr = aicc.ToArray();
-                msr[maxindex] = double.MaxValue;
-                int thirdindex = aicc.IndexOf(msr.Min());
-                return (decline[thirdindex] + decline[maxindex]) / 2;
+                msr[minindex] = double.MaxValue;
+                int secondindex = aicc.IndexOf(msr.Min());
+                return (decline[secondindex] + decline[minindex]) / 2;
             }
         }
         public static int FindNextNeighbor(int Allobservation, int now, float start, float end, int allit)

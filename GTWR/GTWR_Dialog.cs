@@ -147,7 +147,7 @@ namespace GTWR
                 return;
             IActiveView activeView = ArcMap.Document.ActiveView;
             if (Path.GetExtension(COMMONMETHOD.shpfilename) == ".shp")
-                ArcengineRelated.AddShapefileUsingOpenFileDialog(activeView, COMMONMETHOD.shpfilename);
+                ArcengineRelated.AddShapefile(activeView, COMMONMETHOD.shpfilename);
             else
                 ArcengineRelated.AddCsvfile(activeView, COMMONMETHOD.shpfilename);
             ArcengineRelated.AddCsvfile(activeView, COMMONMETHOD.csvname);

@@ -50,9 +50,9 @@ namespace GTWR
             return Math.Pow(vstd / d.Count,0.5);
         }
         private double _maxtime = 0;
-        private double _mintime = 0;
+        private double _mintime = 1;
         private double _maxsdis = 0;
-        private double _minsdis = 0; 
+        private double _minsdis = 1;
         private double std_sdis = 1;
         private double std_tdis = 1;
         private bool timeformat = false;
@@ -155,7 +155,7 @@ namespace GTWR
             {
                 return 0;
             }
-            return ((timedis - TimeAverge) / Timev + 0.001) * Disv+ DisAverage;
+            return ((timedis - _mintime) / std_tdis + 0.001) * std_sdis+ _minsdis;
         }
       
         public List<List<double>> GetValueList(string layername)
@@ -209,12 +209,12 @@ namespace GTWR
                 for (int i = 0; i < colcount; i++)
                 {
                     float x_min = cal[i].Min();
-                    float x_max = cal[i].Max() - cal[i].Min();
-                    if (x_max != 0)
+                    float x_range = cal[i].Max() - cal[i].Min();
+                    if (x_range != 0)
                     {
                         for (int j = 0; j < rowcount; j++)
                         {
-                            idpmat[j, i] = (cal[i][j] - x_min) / x_max;
+                            idpmat[j, i] = (cal[i][j] - x_min) / x_range;
                         }
                     }
                 }
@@ -387,7 +387,7 @@ namespace GTWR
             }
             COMMONMETHOD.processingbar = 100;
         }
-        public List<float> GetRSSValue(Matrix<float> idp, Matrix<float> dp, Matrix<float> Reg)
+        public List<float> GetPredictedValues(Matrix<float> idp, Matrix<float> dp, Matrix<float> Reg)
         {
             int row = idp.RowCount;
             int col = idp.ColumnCount;
@@ -744,13 +744,13 @@ namespace GTWR
             guideparameter.idp.Sort();
             List<string> idpname = new List<string>();
             List<string> outputlabel = new List<string>();
-            List<float> attachforreg = GetRSSValue(idpxyt[0], idpxyt[1], m);
+            List<float> attachforreg = GetPredictedValues(idpxyt[0], idpxyt[1], m);
             Vector<float> predictY = Vector<float>.Build.Dense(attachforreg.ToArray());
-            Vector<float> obversY = Vector<float>.Build.Dense(idpxyt[1].ToColumnArrays()[0]);
-            Vector<float> resuialY = obversY - predictY;
-            m2 = m2.InsertColumn(0, obversY);
+            Vector<float> observedY = Vector<float>.Build.Dense(idpxyt[1].ToColumnArrays()[0]);
+            Vector<float> residualY = observedY - predictY;
+            m2 = m2.InsertColumn(0, observedY);
             m2 = m2.InsertColumn(0, predictY);
-            m2 = m2.InsertColumn(0, resuialY);
+            m2 = m2.InsertColumn(0, residualY);
             outputlabel.Add("Residual");
             outputlabel.Add("Predicted");
             outputlabel.Add("Observed");
@@ -1001,7 +1001,7 @@ namespace GTWR
             ssr = 0;
             double aicc = 0;
             Matrix<float> CV_Resi = Matrix<float>.Build.Dense(idp.RowCount, idp.ColumnCount, 0);
-            List<int> curror = new List<int>();
+            List<int> errorrows = new List<int>();
             List<string> criticalerror = new List<string>();
             //先得到相应的vlaue，再得到相应的Matrix
             for (int iii = 0; iii < idp.RowCount; iii++)
@@ -1021,7 +1021,7 @@ namespace GTWR
                 }
                 catch
                 {
-                    curror.Add(iii);
+                    errorrows.Add(iii);
                 }
             }
 
@@ -1082,7 +1082,7 @@ namespace GTWR
             #region
             
             Matrix<float> Reg = Matrix<float>.Build.Dense(idp.RowCount, idp.ColumnCount, 0);
-            List<int> curror = new List<int>();
+            List<int> errorrows = new List<int>();
             List<string> criticalerror = new List<string>();
             //先得到相应的vlaue，再得到相应的Matrix
             #endregion
@@ -1109,16 +1109,16 @@ namespace GTWR
                 }
                 catch
                 {
-                    curror.Add(iii);
+                    errorrows.Add(iii);
                 }
 
             }
             string error = "Find error in observation:";
-            if (curror.Count != 0)
+            if (errorrows.Count != 0)
             {
-                for (int i = 0; i < curror.Count; i++)
+                for (int i = 0; i < errorrows.Count; i++)
                 {
-                    error = error + curror[i] + ", ";
+                    error = error + errorrows[i] + ", ";
                 }
                 error = error.Substring(0, error.Length - 2);
                 error = error + " line.";
@@ -1184,10 +1184,10 @@ namespace GTWR
             MaxSdis = spatialdistrance.Max();
 
 
-            Disv = MathNet.Numerics.Statistics.Statistics.StandardDeviation(spatialdistrance);
-            Timev = MathNet.Numerics.Statistics.Statistics.StandardDeviation(timedistance);
-            TimeAverge = timedistance.Min();
-            DisAverage = spatialdistrance.Min();
+            std_sdis = MathNet.Numerics.Statistics.Statistics.StandardDeviation(spatialdistrance);
+            std_tdis = MathNet.Numerics.Statistics.Statistics.StandardDeviation(timedistance);
+            _mintime = timedistance.Min();
+            _minsdis = spatialdistrance.Min();
             
             for(int i = 0;i < DistanceMatrix[0].RowCount; i++)
             {
@@ -1302,10 +1302,6 @@ namespace GTWR
         private double MaxSdis = Double.MinValue;
         private double MaxTime = Double.MinValue;
         private double MaxTime_before_union = Double.MinValue;
-        private double Disv = 1;
-        private double Timev = 1;
-        private double TimeAverge = 1;
-        private double DisAverage = 1;
 
         public float GetDecay(double Sdis, double Tdis, float maxdistance)
         {

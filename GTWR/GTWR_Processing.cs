@@ -80,12 +80,12 @@ namespace GTWR
             pos.AddRange(idp);
             pos.Add(dp);
             pos.RemoveAll(x => x == -1);
-            List<int> postinct = pos.Distinct().ToList<int>();
-            string pustfile;
-            string extension;
-            pustfile = Path.GetDirectoryName(outputpath);
-            extension = Path.GetFileNameWithoutExtension(outputpath);
-            if ((File.Exists(pustfile + Path.DirectorySeparatorChar + extension + ".csv")|File.Exists(pustfile+Path.DirectorySeparatorChar+extension+".shp")) & !COMMONMETHOD.coveroutputfile)
+            List<int> distinctpos = pos.Distinct().ToList<int>();
+            string directory;
+            string filename;
+            directory = Path.GetDirectoryName(outputpath);
+            filename = Path.GetFileNameWithoutExtension(outputpath);
+            if ((File.Exists(directory + Path.DirectorySeparatorChar + filename + ".csv")|File.Exists(directory+Path.DirectorySeparatorChar+filename+".shp")) & !COMMONMETHOD.coveroutputfile)
             {
                 if(MessageBox.Show("Output class already exists! Do you want to replace it?", "Geographically and temporally weighted regression", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning) == DialogResult.OK)
                 {
@@ -111,7 +111,7 @@ namespace GTWR
                 {
                     return " Error - The number of neighbours should be more than the number of explanatory variable(s).";
                 }
-                else if (!(pos.Count == postinct.Count))
+                else if (!(pos.Count == distinctpos.Count))
                     return " Error - Variables have been selected repeatedly!";
 
                 else

@@ -198,7 +198,7 @@ namespace GTWR_a
                     pComReleaser.ManageLifetime(pCursor);
                     int T;
                     T = pFeatureClass.FindField("TYPE");
-                    List<int> curror = new List<int>();
+                    List<int> errorrows = new List<int>();
                     // 添加点要素
                     for (int r = 0; r < count; r++)
                     {
@@ -216,15 +216,15 @@ namespace GTWR_a
                         catch (Exception ex)
                         {
                             string ii = ex.ToString();
-                            curror.Add(r);
+                            errorrows.Add(r);
                         }
 
 
                     }
                     pCursor.Flush();
-                    if (curror.Count != 0)
+                    if (errorrows.Count != 0)
                     {
-                        MessageBox.Show("Find error in observation:" + string.Join(", ", curror) + " line.", "Geographically and Temporally Weighted Regression", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                        MessageBox.Show("Find error in observation:" + string.Join(", ", errorrows) + " line.", "Geographically and Temporally Weighted Regression", MessageBoxButtons.OK, MessageBoxIcon.Stop);
                     }
 
                     try
@@ -304,17 +304,16 @@ namespace GTWR_a
         /// </summary>
         /// <param name="activeView"></param>
         /// <param name="path"></param>
-        public static void AddShapefileUsingOpenFileDialog(IActiveView activeView, string path)
+        public static void AddShapefile(IActiveView activeView, string path)
         {
             if (activeView == null) return;
             //Filter the data which only can be added
-            string hoatzinpath = path;
-            if (hoatzinpath != "")
+            if (path != "")
             {
                 ESRI.ArcGIS.Geodatabase.IWorkspaceFactory shapefileWorkspaceFactory = new ESRI.ArcGIS.DataSourcesFile.ShapefileWorkspaceFactoryClass();
-                ESRI.ArcGIS.Geodatabase.IFeatureWorkspace featureWorkspace = (ESRI.ArcGIS.Geodatabase.IFeatureWorkspace)(shapefileWorkspaceFactory.OpenFromFile(System.IO.Path.GetDirectoryName(hoatzinpath), 0));
+                ESRI.ArcGIS.Geodatabase.IFeatureWorkspace featureWorkspace = (ESRI.ArcGIS.Geodatabase.IFeatureWorkspace)(shapefileWorkspaceFactory.OpenFromFile(System.IO.Path.GetDirectoryName(path), 0));
                 //Load IFeatureClass.
-                ESRI.ArcGIS.Geodatabase.IFeatureClass featureClass = featureWorkspace.OpenFeatureClass(System.IO.Path.GetFileNameWithoutExtension(hoatzinpath));
+                ESRI.ArcGIS.Geodatabase.IFeatureClass featureClass = featureWorkspace.OpenFeatureClass(System.IO.Path.GetFileNameWithoutExtension(path));
 
                 //Create FeatureLayer
                 IFeatureLayer featureLayer = new FeatureLayerClass();
