@@ -95,7 +95,6 @@ namespace GTWR
             {
                 return decline[minindex] * 2;
             }
-            double[] msr = aicc.ToArray();
             ss.Remove(ss.Min());
             int secondindex = aicc.IndexOf(ss.Min());
             return (decline[secondindex] + decline[minindex]) / 2;
@@ -167,9 +166,6 @@ namespace GTWR
         {
             Matrix<float> result;
             result = Matrix<float>.Build.Dense(rows, column);
-            long lLength;
-
-            lLength = double_array.Length;
             for (int i = 0; i < rows; i++)
             {
                 for (int j = 0; j < column; j++)
@@ -281,9 +277,7 @@ namespace GTWR
             double sq = 0;
             foreach (double i in msrl)
             {
-                double p;
-                p = i;
-                sq += (p - average) * (p - average);
+                sq += (i - average) * (i - average);
             }
             return sq / (msrl.Count - 1);
 

@@ -68,7 +68,6 @@ namespace GTWR
 = COMMONMETHOD.getGeoLayer(layername);
             if (layer == null)
                 return new List<string>();
-            IFeatureClass featureClass = layer.FeatureClass;
             IFeatureCursor cursor = layer.FeatureClass.Search(null, false);
             IFeature testFeature = cursor.NextFeature();
             IFields fields = testFeature.Fields;
@@ -187,13 +186,11 @@ namespace GTWR
         {
             List<int> result;
             int temp;
-              System.Predicate<string> s = null;
             result = new List<int>();
             temp = -1;
             for (int i = 0; i < name.Length; i++)
             {
-                if ((temp = Namelist.FindIndex(
-                    s =s ?? new Predicate<string>(x=> x== name[i]))) == -1)
+                if ((temp = Namelist.IndexOf(name[i])) == -1)
                 {
                     continue;
                 }

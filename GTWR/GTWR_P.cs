@@ -72,7 +72,6 @@ namespace GTWR
             List<List<double>> GIS_feature = new List<List<double>>();
             IFeatureLayer featureLayer = COMMONMETHOD.getGeoLayer(layername);
             if (featureLayer == null) return new List<List<double>>();
-            IFeatureClass pointfeatureClass = featureLayer.FeatureClass;
             IFeatureCursor pointCursor = featureLayer.FeatureClass.Search(null, false);
             IFeature feature = pointCursor.NextFeature();
             IFields fields = feature.Fields;
@@ -95,7 +94,7 @@ namespace GTWR
                     }
                     catch(Exception e)
                     {
-                        COMMONMETHOD.inputerror(e.ToString(), row.ToString()); ;
+                        COMMONMETHOD.inputerror(e.ToString(), row.ToString());
                         GIS_feature.Last().Add(0);
                     }
                     
@@ -161,10 +160,8 @@ namespace GTWR
         public List<List<double>> GetValueList(string layername)
         {
             List<List<double>> featureList = new List<List<double>>();
-            List<string> numList = new List<string>();
             IFeatureLayer featureLayer = COMMONMETHOD.getGeoLayer(layername);
             if (featureLayer == null) return null;
-            IFeatureClass pointfeatureClass = featureLayer.FeatureClass;
             IFeatureCursor pointCursor = featureLayer.FeatureClass.Search(null, false);
             IFeature feature = pointCursor.NextFeature();
             IFields fields = feature.Fields;
@@ -188,7 +185,6 @@ namespace GTWR
         public void GTWR_main(List<int> _idp, List<int> xyzt, int _dp,string path, bool firstlinedata,string output)
         {
             output = Path.GetDirectoryName( output)+ Path.DirectorySeparatorChar  + Path.GetFileNameWithoutExtension(output) + ".csv";
-            List<string> mtimer = new List<string>();
             Stopwatch sw = new Stopwatch();
             sw.Start();
             List<double> aiclist = new List<double>();
@@ -196,8 +192,7 @@ namespace GTWR
             List<double> timeefffactor = new List<double>();
             timect = GuideParameters.timeeffect;
             //ReadData
-            List<MathNet.Numerics.LinearAlgebra.Matrix<float>> idpmatrix = new List<Matrix<float>>();
-            idpmatrix = ReadCSV2Matrix(_idp,xyzt, _dp, path,  firstlinedata);
+            List<MathNet.Numerics.LinearAlgebra.Matrix<float>> idpmatrix = ReadCSV2Matrix(_idp,xyzt, _dp, path,  firstlinedata);
             Matrix<float> idpmat = idpmatrix[0];
             Matrix<float> dpmat = idpmatrix[1];
             //标准化
@@ -223,7 +218,6 @@ namespace GTWR
             COMMONMETHOD.recordtime.Add("读取数据完成," + sw.ElapsedMilliseconds.ToString());
             sw.Restart();
             
-            bool levelc = false;
 
             //VIF test
             List<olsresult> VIFtest = VIFTest(idpmat);
@@ -237,8 +231,6 @@ namespace GTWR
             COMMONMETHOD.processingbar = 20;
             //distancematrix
 
-            DistanceMatrix.Add(Matrix<float>.Build.Dense(dpmat.RowCount, dpmat.RowCount, 0));
-            DistanceMatrix.Add(Matrix<float>.Build.Dense(dpmat.RowCount, dpmat.RowCount, 0));
             COMMONMETHOD.recordtime.Add("vif," + sw.ElapsedMilliseconds.ToString());
             sw.Restart();
             DistanceMatrix = CreateDistanceMatrix(idpmatrix[2]);
@@ -359,9 +351,8 @@ namespace GTWR
                         COMMONMETHOD.recordtime.Add("计算统计参数_aicc," + sw.ElapsedMilliseconds.ToString());
                         sw.Restart();
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        string ertemp = e.ToString();
                     }
                 }
                 //输出结果
@@ -392,8 +383,6 @@ namespace GTWR
             int row = idp.RowCount;
             int col = idp.ColumnCount;
             List<float> temprss = new List<float>();
-            double eee = 0;
-            double rss = 0;
             for (int i = 0; i < row; i++)
             {
                 double tr = 0;
@@ -401,7 +390,6 @@ namespace GTWR
                 {
                     tr = tr + idp[i, j] * Reg[i, j];
                 }
-                eee = tr - dp[i, 0];
                 temprss.Add(Convert.ToSingle(tr));
             }
             return temprss;
@@ -459,7 +447,6 @@ namespace GTWR
         #region Get_SV
         public Matrix<float> GetSMatrix1(Matrix<float> Value)
         {
-            var demoList = new List<Matrix>();
             Matrix<float> returnMat = Matrix<float>.Build.Dense(Value.RowCount, Value.RowCount);
             for (int i = 0; i < Value.RowCount; i++)
             {
@@ -473,7 +460,6 @@ namespace GTWR
         }
         public Matrix<float> GetSMatrixOLS(Matrix<float> Value)
         {
-            var demoList = new List<Matrix>();
             Matrix<float> returnMat = Matrix<float>.Build.Dense(Value.RowCount, Value.RowCount);
             for (int i = 0; i < Value.RowCount; i++)
             {
@@ -759,10 +745,9 @@ namespace GTWR
                 idpname.Add(guideparameter.namelist[guideparameter.idp[i]]);
             }
             outputlabel.AddRange(idpname);
-            string fileout = outputpath;
             try
             {
-                 ArcengineRelated.Save_GTWR_Addin_Result(Path.GetDirectoryName(fileout), Path.GetFileNameWithoutExtension(fileout), outputlabel, idpxyt, m2, fileout);
+                 ArcengineRelated.Save_GTWR_Addin_Result(Path.GetDirectoryName(outputpath), Path.GetFileNameWithoutExtension(outputpath), outputlabel, idpxyt, m2, outputpath);
             }
             catch (Exception exx)
             {
@@ -836,7 +821,6 @@ namespace GTWR
                 int row = m.RowCount;
                 FileStream fs = new FileStream(outputpath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
                 StreamWriter sw = new StreamWriter(fs, Encoding.Default);
-                int count = 0;
                 for (int j = 0; j < GuideParameters.idp.Count; j++)
                 {
                     {
@@ -953,7 +937,6 @@ namespace GTWR
             double[] yarray = new double[perrow.Count];
             double[] zarray = new double[perrow.Count * xyzt.Count];
 
-            int dispoint = -1;
             for (int i = 0; i < num; i++)
             {
                 for (int j = 0; j < colnum; j++)
@@ -1001,8 +984,6 @@ namespace GTWR
             ssr = 0;
             double aicc = 0;
             Matrix<float> CV_Resi = Matrix<float>.Build.Dense(idp.RowCount, idp.ColumnCount, 0);
-            List<int> errorrows = new List<int>();
-            List<string> criticalerror = new List<string>();
             //先得到相应的vlaue，再得到相应的Matrix
             for (int iii = 0; iii < idp.RowCount; iii++)
             {
@@ -1021,7 +1002,6 @@ namespace GTWR
                 }
                 catch
                 {
-                    errorrows.Add(iii);
                 }
             }
 
@@ -1075,19 +1055,13 @@ namespace GTWR
         //计算行数据
         public Matrix<float> gtwr_regression(Matrix<float> idp, Matrix<float> dp, Matrix<float> STDismatrix)
         {
-            List<string> timer = new List<string>();
-            Stopwatch sw = new Stopwatch();
-            sw.Start();
             //创建计算矩阵
             #region
             
             Matrix<float> Reg = Matrix<float>.Build.Dense(idp.RowCount, idp.ColumnCount, 0);
             List<int> errorrows = new List<int>();
-            List<string> criticalerror = new List<string>();
             //先得到相应的vlaue，再得到相应的Matrix
             #endregion
-            timer.Add("初始化，" + sw.ElapsedMilliseconds.ToString());
-            sw.Restart();
 
             var idpmat_t = idp.Transpose();
             for (int iii = 0; iii < idp.RowCount; iii++)
@@ -1104,8 +1078,6 @@ namespace GTWR
                     var xtwiinvxtwiy = xtwiinvxtwi.Multiply(dp);
                     
                     Reg.SetRow(iii, xtwiinvxtwiy.ToColumnArrays()[0]);
-                    timer.Add("一行，" + sw.ElapsedMilliseconds.ToString());
-                    sw.Restart();
                 }
                 catch
                 {
@@ -1124,8 +1096,6 @@ namespace GTWR
                 error = error + " line.";
                 MessageBox.Show(error, "Geographically and Temporally Weighted Regression", MessageBoxButtons.OK, MessageBoxIcon.Stop);
             }
-            timer.Add("结束，" + sw.ElapsedMilliseconds.ToString());
-            sw.Restart();
 
 
             return Reg;
@@ -1137,7 +1107,6 @@ namespace GTWR
         {
             List<Matrix<float>> DistanceMatrix = new List<Matrix<float>>();
             int rownum = DisMatrix.RowCount;
-            int colnum = DisMatrix.RowCount;
             DistanceMatrix.Add(Matrix<float>.Build.Dense(rownum, rownum));
             DistanceMatrix.Add(Matrix<float>.Build.Dense(rownum, rownum));
             for (int i = 0; i < rownum; i++)
@@ -1145,7 +1114,6 @@ namespace GTWR
                 for (int j = 0; j < rownum; j++)
                 {
 
-                    var trdou = new List<double>();
                     double rr = 0;
                     double ss = 0;
                     List<double> dis = new List<double>();
@@ -1250,8 +1218,6 @@ namespace GTWR
                         te.Add(Math.Sqrt(s_d_l * s_d_l + t_d_l * timect * t_d_l * timect + 2 * s_d_l * t_d_l * timect));
                         framematrix[i, j] = 1;
                     }
-                    double[] tempp = te.ToArray();
-                    var vectordouble = te.ToList();
                     te.Sort();
                     maxdistance.Add(Convert.ToSingle(te[mncnt]));
                 }
@@ -1260,14 +1226,10 @@ namespace GTWR
         }
         public Matrix<float> CreateSTDisMatrixWithDeclineM_createonecompact(int count)
         {
-            var idpmat_t = new List<double>();
             int p = count;
-            List<double> sbacklist = new List<double>();
             Matrix<float> STDISmatrix = Matrix<float>.Build.Dense(p, p, 0);
             List<float> maxdistance = new List<float>();
             Matrix<float> frame = Createforfixedandadaptive(out maxdistance);
-            int cnt1 = 0;
-            int cnt2 = 0;
 
             for (int i = 0; i < p; i++)
             {
@@ -1275,7 +1237,6 @@ namespace GTWR
                 {
                     if (frame[i, j] == 1)
                     {
-                        cnt1++;
                         if (GuideParameters.kerneltype == "Adaptive")
                         {
                             STDISmatrix[i, j] = GetDecay(DistanceMatrix[0].At(i, j), Spatial_Tempro_union(DistanceMatrix[1].At(i, j)), maxdistance[i]);
@@ -1287,7 +1248,6 @@ namespace GTWR
                     }
                     else
                     {
-                        cnt2++;
                         STDISmatrix[i, j] = 0;
                     }
 

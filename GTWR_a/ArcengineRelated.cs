@@ -134,7 +134,6 @@ namespace GTWR_a
         public static void AddField(IFeatureClass pFeatureClass, string name, string aliasName, esriFieldType FieldType)
         {
             IClass pFClass = (IClass)pFeatureClass;
-            IFieldsEdit pFieldsEdit = (IFieldsEdit)pFeatureClass.Fields;
             IField2 pField = new FieldClass() as IField2;
 
             IFieldEdit2 pFieldEdit = pField as IFieldEdit2;
@@ -196,8 +195,6 @@ namespace GTWR_a
                     // 创建游标进行批量插入（参数 useBuffering 如果设置为 true，将启用批量插入）
                     IFeatureCursor pCursor = pFeatureClass.Insert(true);
                     pComReleaser.ManageLifetime(pCursor);
-                    int T;
-                    T = pFeatureClass.FindField("TYPE");
                     List<int> errorrows = new List<int>();
                     // 添加点要素
                     for (int r = 0; r < count; r++)
@@ -213,9 +210,8 @@ namespace GTWR_a
                             ipfb.Shape = ipoint;
                             pCursor.InsertFeature(ipfb);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            string ii = ex.ToString();
                             errorrows.Add(r);
                         }
 
@@ -231,10 +227,8 @@ namespace GTWR_a
                     {
                         global::GTWR.COMMONMETHOD.shpfilename = folder + Path.DirectorySeparatorChar + outputnamewithoutex + ".shp";
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string si = ex.ToString();
-
                     }
                 }
                 finally
